@@ -68,7 +68,7 @@ public class MainForm : Form{
       FlowDirection = FlowDirection.LeftToRight,
       Margin = new Padding(0),
       Padding = new Padding(0),
-      Size = new Size(0, _paneHeight),      
+      Size = new Size(ClientSize.Width - _paneExtenderWidth, _paneHeight),      
       Location = new Point(0, _menuMain.Size.Height),
       Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right
     };
@@ -80,7 +80,7 @@ public class MainForm : Form{
       Margin = new Padding(0),
       Padding = new Padding((_paneExtenderWidth - _paneButton) / 2),
       Size = new Size(_paneExtenderWidth, _paneHeight),      
-      Location = new Point(0, _menuMain.Size.Height),
+      Location = new Point(ClientSize.Width - _paneExtenderWidth, _menuMain.Size.Height),
       Anchor = AnchorStyles.Top | AnchorStyles.Right
     };
     

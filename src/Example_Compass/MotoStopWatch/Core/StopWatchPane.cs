@@ -73,13 +73,6 @@ public class StopWatchPane
         SetTimerStart();
     }
 
-    private void AccumulateTimer()
-    {
-        var e = new ClockEventArgs();
-        ClockRequest(this, e);
-        Accumulator += e.Timestamp - _timerStart;
-    }
-
     public virtual TimeSpan AverageTime {
         get {
             if (_cLaps == 0) {
@@ -100,8 +93,8 @@ public class StopWatchPane
 
     public virtual void Stop()
     {
+        Accumulator = Elapsed;
         _running = false;
-        AccumulateTimer();
         _gui.IsRunning = false;
         Refresh();
     }
@@ -109,6 +102,7 @@ public class StopWatchPane
     public virtual void Reset()
     {
         _cLaps = 0;
+        _laps.Clear();
         _totalSpan = TimeSpan.Zero;
         _running = false;
         ZeroTimer();

@@ -184,7 +184,7 @@ public class StopWatchPanel : Panel
         s.Append(":");
         s.Append(time.Seconds.ToString("00"));
         s.Append(".");
-        s.Append(time.Milliseconds.ToString("0000"));
+        s.Append(time.Milliseconds.ToString("000"));
         _lblCurrent.Text = s.ToString();
     }
 
