@@ -45,6 +45,31 @@ public class JobsTests
         return form;
     }
 
+    // Answers MainForm's Open dialog with the file and closes the message box that may follow; true when one did.
+    static bool ImportThroughTheDialog(MainForm form, string file)
+    {
+        var warned = false;
+        var timer = new Timer { Interval = 100 };
+        timer.Tick += (sender, e) => {
+            var dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
+            var name = dialog?.Controls.OfType<ComboBox>().FirstOrDefault(c => c.DropDownStyle == ComboBoxStyle.DropDown);
+            if (name != null) {
+                name.Text = file;
+                dialog.Controls.OfType<Button>().First(b => b.Text == "Open").PerformClick();
+            } else if (dialog != null) {
+                warned = true;
+                dialog.Close();
+            }
+        };
+        timer.Start();
+        try {
+            form.MenuDataImportClick(form, EventArgs.Empty);
+        } finally {
+            timer.Dispose();
+        }
+        return warned;
+    }
+
     [Fact]
     public void StartOpensTheWindowWithStopwatchOneAndRefreshesRunningTimes()
     {
@@ -253,13 +278,13 @@ public class JobsTests
             + "<Laps><string>00:00:02</string><string>soon</string><string>00:00:04</string></Laps>"
             + "<Total>00:00:06</Total><Current>00:00:03.5</Current></StopWatchInfo></Stopwatches></AppInfo>";
         var form = NewForm(2);
-        var appData = (AppInfo)new XmlSerializer(typeof(AppInfo)).Deserialize(XmlReader.Create(new StringReader(xml),
-            new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null }));
-        form.ClearPanes();
-        foreach (var info in appData.Stopwatches) {
-            form.AddNewPane().ImportInfo(info);
-        }
+        var file = Path.GetTempFileName();
+        File.WriteAllText(file, "<notes><note>not a stopwatch</note></notes>");
+        Assert.True(ImportThroughTheDialog(form, file));
+        Assert.Equal(2, Panes(form).Count);
 
+        File.WriteAllText(file, xml);
+        Assert.False(ImportThroughTheDialog(form, file));
         var pane = Assert.Single(Panes(form));
         Assert.Equal("Kid", pane.ExtractInfo().Name);
         Assert.Equal("resources/plus.png", pane.ExtractInfo().ImgPath);
