@@ -78,7 +78,7 @@ public class StopWatchPane
             if (_cLaps == 0) {
                 return TimeSpan.Zero;
             }
-            var ticks = (long)((decimal)_totalSpan.Ticks / (decimal)_cLaps);
+            var ticks = (long)((decimal)_totalSpan.Ticks / _cLaps);
             return TimeSpan.FromTicks(ticks);
         }
     }
@@ -144,8 +144,7 @@ public class StopWatchPane
         var o = new StopWatchInfo {Name = _gui.Text, ImgPath = _gui.ImgPath};
         o.Laps.Clear();
         foreach (var lap in _laps) {
-            var e = lap;
-            o.Laps.Add(e.ToString());
+            o.Laps.Add(lap.ToString());
         }
         o.TimeAverage = AverageTime;
         o.TimeTotal = _totalSpan;
@@ -162,8 +161,7 @@ public class StopWatchPane
         }
         _gui.ClearLaps();
         foreach (var lapStr in info.Laps) {
-            string e = lapStr;
-            if (TimeSpan.TryParse(e, out TimeSpan lap)) {
+            if (TimeSpan.TryParse(lapStr, out TimeSpan lap)) {
                 _cLaps++;
                 _laps.Add(lap);
                 _gui.AddLap(_cLaps, lap);

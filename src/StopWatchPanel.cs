@@ -283,8 +283,7 @@ public class StopWatchPanel : Panel
 
     public virtual void CloseClick([NotNull] object sender, [NotNull] EventArgs e)
     {
-        var p = this.TopLevelControl;
-        if (MessageBox.Show(p, CobraImp.MakeString(new string[] { "Close this stopwatch '", CobraImp._printStringMaker.MakeString(_txtboxName.Text), "'?" }), "Confirm", MessageBoxButtons.YesNo) == DialogResult.Yes) {
+        if (MessageBox.Show(TopLevelControl, CobraImp.MakeString(new string[] { "Close this stopwatch '", CobraImp._printStringMaker.MakeString(_txtboxName.Text), "'?" }), "Confirm", MessageBoxButtons.YesNo) == DialogResult.Yes) {
             CloseRequest(this, new EventArgs());
         }
     }

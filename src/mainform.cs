@@ -54,8 +54,7 @@ public class MainForm : Form{
   
   public virtual void InitResources(){
     try{
-      var icon = new Icon("resources/MotoStopWatch.ico");
-      Icon = icon;
+      Icon = new Icon("resources/MotoStopWatch.ico");
     } catch {
       //ignore
     }
