@@ -284,16 +284,14 @@ public class MainForm : Form{
      
      var serializer = new XmlSerializer(typeof(AppInfo));    
      AppInfo appData;
-     StreamReader sr = null;
      try{
-         sr = new StreamReader(dialog.FileName);     
-         var reader = XmlReader.Create(sr, new XmlReaderSettings{ DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null });
-         appData = (AppInfo)serializer.Deserialize(reader);     
+         using(var sr = new StreamReader(dialog.FileName)){     
+             var reader = XmlReader.Create(sr, new XmlReaderSettings{ DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null });
+             appData = (AppInfo)serializer.Deserialize(reader);     
+         }
      } catch(Exception err){
          MessageBox.Show("Error importing info:\n" + err.Message);
          return;
-     } finally{
-         if(sr != null) sr.Dispose();
      }
      
      ClearPanes();
